@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+using Vector3 = UnityEngine.Vector3;
+
+public class Carrot : MonoBehaviour
+{
+
+    public Transform path;
+    public float maxSteerAngle = 45;
+    public WheelCollider wheelFL; //anteriore sinistro
+    public WheelCollider wheelFR; //anteriore destro
+    public WheelCollider wheelRL; //posteriore sinistro
+    public WheelCollider wheelRR; //posteriore destro
+    public float maxMotorTorque;
+    public float maxBrakeTorque;
+    public float currentSpeed;
+    public float maxSpeed;
+    public GameObject capsuleDebugPc;
+    public GameObject capsuleDebugPp;
+    private List<Transform> nodes;
+    private int currentNode = 0;
+    public float lookDistance;
+    public float alpha;
+
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        // GetComponentsInChildren also returns path itself, so it is skipped; the children, in
+        // hierarchy order, become the route's waypoints.
+        Transform[] pathTransforms = path.GetComponentsInChildren<Transform>();
+        nodes = new List<Transform>();
+        for (int i = 0; i < pathTransforms.Length; i++)
+        {
+            if (pathTransforms[i] != path.transform)
+            {
+                nodes.Add(pathTransforms[i]);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Steering reads currentNode before CheckWaypointDistance may advance it, so an advance takes
+    /// effect on the next step.
+    /// </summary>
+    private void FixedUpdate()
+    {
+        ApplySteer();
+        Drive();
+        CheckWaypointDistance();
+
+    }
+
+    private void ApplySteer()
+    {
+        #region Steer
+
+        // Steering is only recomputed while the body's z has not passed the current node's z;
+        // after that the wheels keep their last steer angle.
+        if (transform.position.z <= nodes[currentNode].transform.position.z)
+        {
+            wheelRL.motorTorque = maxMotorTorque;
+            wheelRR.motorTorque = maxMotorTorque;
+
+            Vector3 pb = (wheelRL.transform.position + wheelRR.transform.position);
+            pb = pb / 2;
+
+            Vector3 pbFront = (wheelFL.transform.position + wheelRL.transform.position);
+            pbFront = pbFront / 2;
+
+            float deltaX = nodes[currentNode + 1].position.x - nodes[currentNode].position.x;
+            float deltaZ = nodes[currentNode + 1].position.z - nodes[currentNode].position.z;
+
+
+            float pzNew = (pb.z / (1 - nodes[currentNode + 1].position.z / deltaX));
+
+            float pxNew = ((pb.z / (1 - (nodes[currentNode + 1].position.z / deltaX))) - nodes[currentNode].position.z) / deltaZ * deltaX + nodes[currentNode].position.x;
+            Vector3 pp = new Vector3(pxNew, transform.position.y, pzNew);
+
+            capsuleDebugPp.transform.position = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pb);
+            capsuleDebugPc.transform.position = pb;
+            Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
+            float beta = Vector3.SignedAngle(direction, Vector3.left, Vector3.up);
+            Vector3 mappingPCointOn3dWorld = new Vector3((lookDistance * Mathf.Cos(beta) * 180 / 3.1415926535f), pp.y, (lookDistance * Mathf.Sin(beta) * 180 / 3.1415926535f));
+            Vector3 ICR = mappingPCointOn3dWorld - pp;
+
+            Vector3 delta = pb - pbFront;
+            float alpha = Vector3.SignedAngle(ICR, delta, Vector3.up);
+            this.alpha = alpha;
+            // Example: alpha 30 with maxSteerAngle 45 sets a steer angle of 0.67 degrees.
+            wheelFL.steerAngle = alpha / maxSteerAngle;
+            wheelFR.steerAngle = alpha / maxSteerAngle;
+        }
+
+
+        #endregion Steer
+    }
+    private void Drive()
+    {
+        // 2πr·rpm gives metres per minute, and ×60/1000 turns that into km/h, the unit maxSpeed is
+        // compared in. Example: radius 0.5 at 300 rpm gives 942.5 m/min, about 56.5 km/h.
+        currentSpeed = 2 * Mathf.PI * wheelFL.radius * wheelFL.rpm * 60 / 1000;
+        if (currentSpeed < maxSpeed)
+        {
+            wheelRL.motorTorque = maxMotorTorque;
+            wheelRR.motorTorque = maxMotorTorque;
+        }
+        else
+        {
+            wheelRR.motorTorque = 0;
+        }
+    }
+
+    public Vector3 projectOnSegment(Transform node0, Transform node1, Vector3 pb)
+    {
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        GameObject denominatorPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        Vector3 midpoint = node1.position + node0.position;
+        midpoint = midpoint / 2;
+        denominatorPlane.transform.position = midpoint;
+        plane.transform.position = midpoint;
+        plane.transform.LookAt(node0);
+        denominatorPlane.transform.LookAt(node0);
+        Vector3 newRotation = plane.transform.rotation.eulerAngles;
+        newRotation.z = 90;
+        plane.transform.rotation = Quaternion.Euler(new Vector3(plane.transform.rotation.eulerAngles.x, plane.transform.rotation.eulerAngles.y, 90));
+        // Destroy is deferred to the end of the frame, so the plane transforms are still readable
+        // below.
+        Destroy(denominatorPlane);
+        Destroy(plane);
+
+        Matrix4x4 localNumFromWorld = plane.transform.worldToLocalMatrix;
+        Matrix4x4 localDenFromWorld = denominatorPlane.transform.worldToLocalMatrix;
+        Vector3 pointInDenominatorLocal = localDenFromWorld * pb;
+
+        pointInDenominatorLocal.y = 0;
+        Vector3 intermediatePointLocalMatrix = localNumFromWorld.inverse * pointInDenominatorLocal;
+        Vector3 pointOnNumPlane = localNumFromWorld * intermediatePointLocalMatrix;
+        pointOnNumPlane.y = 0;
+        return localNumFromWorld.inverse * pointOnNumPlane;
+    }
+
+    private void CheckWaypointDistance()
+    {
+        // Advances once within 0.5 units of the current node; after the last node it wraps to 0,
+        // so the route loops.
+        if (Vector3.Distance(transform.position, nodes[currentNode].position) < 0.5f)
+        {
+            if (currentNode == nodes.Count - 1)
+            {
+                currentNode = 0;
+            }
+            else
+            {
+                currentNode++;
+            }
+        }
+    }
+
+}
