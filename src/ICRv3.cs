@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Path follower that steers the front wheels from an instantaneous centre of rotation (ICR). The
