@@ -67,7 +67,7 @@ public class Carrot : MonoBehaviour
             Vector3 pb = (wheelRL.transform.position + wheelRR.transform.position);
             pb = pb / 2;
 
-            Vector3 pbFront = (wheelFL.transform.position + wheelRL.transform.position);
+            Vector3 pbFront = (wheelFL.transform.position + wheelFR.transform.position);
             pbFront = pbFront / 2;
 
             float deltaX = nodes[currentNode + 1].position.x - nodes[currentNode].position.x;
@@ -144,11 +144,11 @@ public class Carrot : MonoBehaviour
 
     private void CheckWaypointDistance()
     {
-        // Advances once within 0.5 units of the current node; after the last node it wraps to 0,
-        // so the route loops.
+        // Advances once within 0.5 units of the current node; from the last segment's first node it
+        // wraps to 0, since each step reads the node after the current one, so the route loops.
         if (Vector3.Distance(transform.position, nodes[currentNode].position) < 0.5f)
         {
-            if (currentNode == nodes.Count - 1)
+            if (currentNode == nodes.Count - 2)
             {
                 currentNode = 0;
             }

@@ -174,10 +174,11 @@ public class CarrotV3 : MonoBehaviour
 
     private void CheckWaypointDistance()
     {
-        // Advances within 8 units of the current node; after the last node it wraps to 0.
+        // Advances within 8 units of the current node; from the last segment's first node it wraps
+        // to 0, since each step reads the node after the current one.
         if (Vector3.Distance(transform.position, nodes[currentNode].position) < 8f)
         {
-            if(currentNode == nodes.Count - 1)
+            if(currentNode == nodes.Count - 2)
             {
                 currentNode = 0;
             }

@@ -360,15 +360,15 @@ public class ICRTrailer : MonoBehaviour
             Debug.Log("Rallento");
         }
         float distance = Vector3.Magnitude(nodes[currentNode + 1].position - nodes[currentNode].position); // len = root (dx^2+dy^2+dz^2)
-        if (currentNode + 1 == nodes.Count)
-        {
-            currentNode = 0;
-        }
         // Moves to the next segment once the front axle's projection comes within 3 of the end
         // node.
         if (distanceToTarget < 3)
         {
             currentNode++;
+        }
+        if (currentNode + 1 == nodes.Count)
+        {
+            currentNode = 0;
         }
 
 

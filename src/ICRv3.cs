@@ -371,16 +371,16 @@ public class ICRv3 : MonoBehaviour
         float d_src = (nodes[currentNode + 1].position - nodes[currentNode].position).magnitude;
 
 
-        // Wraps to the first node when currentNode is the last index.
-        if (currentNode + 1 == nodes.Count)
-        {
-            currentNode = 0;
-        }
         // Advances once the front-axle projection is within 3 units of the segment's end node.
         if (distance < 3)
         {
             currentNode++;
 
+        }
+        // Wraps to the first node when currentNode is the last index.
+        if (currentNode + 1 == nodes.Count)
+        {
+            currentNode = 0;
         }
 
         // Moves the second tracker back to the current segment when its own projection is off its
