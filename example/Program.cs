@@ -128,7 +128,6 @@ static class Program
 
             if (Array.Exists(wheels, w => w.brakeTorque > 0) || travelled >= routeLength)
             {
-                rb.velocity = Vector3.zero;
                 Console.WriteLine(travelled >= routeLength ? "end of the route" : "the controller brakes: the car stops");
                 break;
             }

@@ -124,7 +124,8 @@ namespace UnityEngine
         {
             degrees %= 360f;
             degrees = degrees < 0 ? degrees + 360f : degrees;
-            return degrees >= 360f ? 0f : degrees;
+            // Rounding can land on 360, and -0 + 0 is 0.
+            return degrees >= 360f ? 0f : degrees + 0f;
         }
 
         internal Vector3 Rotate(Vector3 v) { return Vector3.From(Num.Vector3.Transform(v.ToNumerics(), value)); }
