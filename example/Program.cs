@@ -70,7 +70,7 @@ static class Program
         Set(controller, "maxSteerAngle", 30f);
         Set(controller, "maxMotorTorque", 1000f);
         Set(controller, "maxBrakeTorque", 1000f);
-        Set(controller, "maxSpeed", 30f);
+        Set(controller, "maxSpeed", 15f);
         Set(controller, "lookDistance", 20f);
         Set(controller, "gainFactor", 1f);
         foreach (FieldInfo field in controller.GetType().GetFields())
