@@ -73,16 +73,24 @@ static class Program
         Set(controller, "maxSpeed", 15f);
         Set(controller, "lookDistance", 20f);
         Set(controller, "gainFactor", 1f);
-        foreach (FieldInfo field in controller.GetType().GetFields())
+
+        // The controller's capsuleDebugpp and linePointICR's pp are one marker, and so on.
+        GameObject debug = new GameObject("debug");
+        linePointICR guide = debug.AddComponent<linePointICR>();
+        foreach (object script in new object[] { controller, guide })
         {
-            if (field.FieldType == typeof(GameObject) && field.Name.StartsWith("capsuleDebug"))
+            foreach (FieldInfo field in script.GetType().GetFields())
             {
-                markers[field.Name.Substring("capsuleDebug".Length)] = new GameObject(field.Name);
-                field.SetValue(controller, markers[field.Name.Substring("capsuleDebug".Length)]);
+                if (field.FieldType == typeof(GameObject))
+                {
+                    field.SetValue(script, Marker(field.Name.Replace("capsuleDebug", "")));
+                }
+                else if (field.FieldType == typeof(LineRenderer))
+                {
+                    field.SetValue(script, new GameObject(field.Name).AddComponent<LineRenderer>());
+                }
             }
         }
-
-        GameObject debug = new GameObject("debug");
         setIcr icr = debug.AddComponent<setIcr>();
         icr._pp = Marker("pp").transform;
         icr._pb = Marker("pb").transform;
@@ -90,21 +98,6 @@ static class Program
         icr._pm = Marker("pm").transform;
         icr._randomPoint = Marker("trajpoint").transform;
         icr._ICR = Marker("setIcr ICR").transform;
-        linePointICR guide = debug.AddComponent<linePointICR>();
-        foreach (object script in new object[] { controller, guide })
-        {
-            foreach (FieldInfo field in script.GetType().GetFields())
-            {
-                if (field.FieldType == typeof(LineRenderer))
-                {
-                    field.SetValue(script, new GameObject(field.Name).AddComponent<LineRenderer>());
-                }
-                else if (script == guide && field.FieldType == typeof(GameObject))
-                {
-                    field.SetValue(script, Marker(field.Name));
-                }
-            }
-        }
 
         GameObject trailer = new GameObject("trailer");
         trailer.AddComponent<Rigidbody>();
@@ -139,7 +132,7 @@ static class Program
                 wheel.rpm = Speed / (2 * Mathf.PI * wheel.radius) * 60;
             }
             Input.SetAxis("Vertical", 1);
-            Input.SetAxis("Horizontal", Vector3.SignedAngle(heading, Route[Segment(travelled) + 1] - car.transform.position, Vector3.up) / 30);
+            Input.SetAxis("Horizontal", Vector3.SignedAngle(heading, Route[Segment(travelled, out _) + 1] - car.transform.position, Vector3.up) / 30);
         }
 
         Console.WriteLine("Waypoint gizmo lines of the last frame:");
@@ -150,8 +143,8 @@ static class Program
         return 0;
     }
 
-    /// <summary>Index of the route segment at distance s along it.</summary>
-    static int Segment(float s)
+    /// <summary>Index of the route segment at distance s along the route, and how far along that segment.</summary>
+    static int Segment(float s, out float along)
     {
         int i = 0;
         while (i < Route.Length - 2 && s > Vector3.Distance(Route[i], Route[i + 1]))
@@ -159,19 +152,16 @@ static class Program
             s -= Vector3.Distance(Route[i], Route[i + 1]);
             i++;
         }
+        along = s;
         return i;
     }
 
     /// <summary>Puts the car s metres along the route, Offset to the right of it, heading along the segment.</summary>
     static Vector3 Place(GameObject car, float s)
     {
-        int i = Segment(s);
-        for (int j = 0; j < i; j++)
-        {
-            s -= Vector3.Distance(Route[j], Route[j + 1]);
-        }
+        int i = Segment(s, out float along);
         Vector3 heading = Vector3.Normalize(Route[i + 1] - Route[i]);
-        car.transform.position = Route[i] + heading * s + Vector3.Normalize(Vector3.Cross(Vector3.up, heading)) * Offset;
+        car.transform.position = Route[i] + heading * along + Vector3.Normalize(Vector3.Cross(Vector3.up, heading)) * Offset;
         car.transform.LookAt(car.transform.position + heading);
         return heading;
     }
