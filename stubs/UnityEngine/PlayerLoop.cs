@@ -91,10 +91,6 @@ namespace UnityEngine
                 gameObject.transform.parent?.children.Remove(gameObject.transform);
                 gameObjects.Remove(gameObject);
             }
-            else if (obj is Component component)
-            {
-                component.gameObject.components.Remove(component);
-            }
         }
     }
 }
