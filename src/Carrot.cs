@@ -83,15 +83,16 @@ public class Carrot : MonoBehaviour
             capsuleDebugPc.transform.position = pb;
             Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
             float beta = Vector3.SignedAngle(direction, Vector3.left, Vector3.up);
-            Vector3 mappingPCointOn3dWorld = new Vector3((lookDistance * Mathf.Cos(beta) * 180 / 3.1415926535f), pp.y, (lookDistance * Mathf.Sin(beta) * 180 / 3.1415926535f));
+            Vector3 mappingPCointOn3dWorld = new Vector3((lookDistance * Mathf.Cos(beta * 3.1415926535f / 180)), pp.y, (lookDistance * Mathf.Sin(beta * 3.1415926535f / 180)));
             Vector3 ICR = mappingPCointOn3dWorld - pp;
 
             Vector3 delta = pb - pbFront;
             float alpha = Vector3.SignedAngle(ICR, delta, Vector3.up);
             this.alpha = alpha;
-            // Example: alpha 30 with maxSteerAngle 45 sets a steer angle of 0.67 degrees.
-            wheelFL.steerAngle = alpha / maxSteerAngle;
-            wheelFR.steerAngle = alpha / maxSteerAngle;
+            // Clamped to ±maxSteerAngle: alpha 30 with maxSteerAngle 45 sets a steer angle of 30
+            // degrees, and alpha 50 sets 45.
+            wheelFL.steerAngle = Mathf.Clamp(alpha, -maxSteerAngle, maxSteerAngle);
+            wheelFR.steerAngle = Mathf.Clamp(alpha, -maxSteerAngle, maxSteerAngle);
         }
 
 
@@ -109,6 +110,7 @@ public class Carrot : MonoBehaviour
         }
         else
         {
+            wheelRL.motorTorque = 0;
             wheelRR.motorTorque = 0;
         }
     }
@@ -117,6 +119,8 @@ public class Carrot : MonoBehaviour
     {
         GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
         GameObject denominatorPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        plane.GetComponent<MeshCollider>().enabled = false;
+        denominatorPlane.GetComponent<MeshCollider>().enabled = false;
         Vector3 midpoint = node1.position + node0.position;
         midpoint = midpoint / 2;
         denominatorPlane.transform.position = midpoint;
@@ -133,13 +137,13 @@ public class Carrot : MonoBehaviour
 
         Matrix4x4 localNumFromWorld = plane.transform.worldToLocalMatrix;
         Matrix4x4 localDenFromWorld = denominatorPlane.transform.worldToLocalMatrix;
-        Vector3 pointInDenominatorLocal = localDenFromWorld * pb;
+        Vector3 pointInDenominatorLocal = localDenFromWorld.MultiplyPoint(pb);
 
         pointInDenominatorLocal.y = 0;
-        Vector3 intermediatePointLocalMatrix = localNumFromWorld.inverse * pointInDenominatorLocal;
-        Vector3 pointOnNumPlane = localNumFromWorld * intermediatePointLocalMatrix;
+        Vector3 intermediatePointLocalMatrix = localDenFromWorld.inverse.MultiplyPoint(pointInDenominatorLocal);
+        Vector3 pointOnNumPlane = localNumFromWorld.MultiplyPoint(intermediatePointLocalMatrix);
         pointOnNumPlane.y = 0;
-        return localNumFromWorld.inverse * pointOnNumPlane;
+        return localNumFromWorld.inverse.MultiplyPoint(pointOnNumPlane);
     }
 
     private void CheckWaypointDistance()

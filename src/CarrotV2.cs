@@ -126,10 +126,10 @@ public class CarrotV2 : MonoBehaviour
         currentSteer = wheelFL.steerAngle;
 
         // Switches segment once the front-axle projection is within 15 units of the segment's end
-        // node; at most one advance per step.
+        // node; at most one advance per step, and none past the last segment, where drive() brakes.
         float pbp2dis = Vector3.Distance(carrot, nodes[currentNode + 1].position);
         
-        if(pbp2dis < 15)
+        if(pbp2dis < 15 && currentNode < nodes.Count - 2)
             currentNode++;
         #endregion Steer
     }

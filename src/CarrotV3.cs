@@ -46,15 +46,14 @@ public class CarrotV3 : MonoBehaviour
     }
 
     /// <summary>
-    /// Drive runs before steering, and CheckWaypointDistance runs last, so a node switch affects
-    /// the next step.
+    /// Drive runs after steering, so its speed cut stands, and CheckWaypointDistance runs last, so a
+    /// node switch affects the next step.
     /// </summary>
     private void FixedUpdate()
     {
-        Drive();
-
         generatePoints();
         ApplySteer();
+        Drive();
         CheckWaypointDistance();
 
 
@@ -67,7 +66,7 @@ public class CarrotV3 : MonoBehaviour
         wheelRR.motorTorque = maxMotorTorque;
 
         Vector3 Pc = generatePoints();
-        float angle = Vector3.Dot(Vector3.Normalize(transform.localToWorldMatrix * Vector3.forward), Vector3.Normalize(Pc));
+        float angle = Vector3.SignedAngle(Vector3.Normalize(transform.localToWorldMatrix * Vector3.forward), Vector3.Normalize(Pc), Vector3.up);
         if (angle > 30)
         {
             alpha = maxSteerAngle;
@@ -95,14 +94,14 @@ public class CarrotV3 : MonoBehaviour
 
     private bool nextBaleta(Vector3 point, float threshold = 0)
     {
-        Vector3 localPoint = nodes[currentNode].worldToLocalMatrix * point;
+        Vector3 localPoint = nodes[currentNode].worldToLocalMatrix.MultiplyPoint(point);
         if(currentNode == 0)
         {
-            return point.z > threshold;
+            return localPoint.z > threshold;
         }
         else
         {
-            return point.z < threshold;
+            return localPoint.z < threshold;
         }
     }
 
@@ -130,6 +129,7 @@ public class CarrotV3 : MonoBehaviour
         }
         else
         {
+            wheelRL.motorTorque = 0;
             wheelRR.motorTorque = 0;
         }
     }

@@ -131,12 +131,12 @@ public class ICRTrailer : MonoBehaviour
 
         // Matrix times Vector3 is taken with w = 0, so only rotation and scale apply. The result
         // is offset from pm along the marker's local z.
-        Vector3 v1globalFront = capsuleDebugpm.transform.position + capsuleDebugpm.transform.localToWorldMatrix * axisPlane;
-        Vector3 v1globalFront2 = capsuleDebugpm2.transform.position + capsuleDebugpm2.transform.localToWorldMatrix * axisPlane;
+        Vector3 v1globalFront = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * axisPlane);
+        Vector3 v1globalFront2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * axisPlane);
         
 
-        Vector3 v1globalBack = capsuleDebugpm.transform.position + capsuleDebugpm.transform.localToWorldMatrix * -axisPlane;
-        Vector3 v1globalBack2 = capsuleDebugpm2.transform.position + capsuleDebugpm2.transform.localToWorldMatrix * -axisPlane;
+        Vector3 v1globalBack = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * -axisPlane);
+        Vector3 v1globalBack2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * -axisPlane);
         
         Vector3 ppLocal = transform.worldToLocalMatrix * pp;
         Vector3 ppLocal2 = transform.worldToLocalMatrix * pp2;
@@ -215,11 +215,12 @@ public class ICRTrailer : MonoBehaviour
 
             // Signed angle at the turn centre between the rays to the rear and front axle centres,
             // about the body's up axis. For a centre 10 to the side of pb with a wheelbase of 5,
-            // this is atan(5/10), about 26.6 degrees, which is the bicycle-model steer angle.
-            float alpha = ComputeAlpha(_ICR2, pb, pf);
+            // this is atan(5/10), about 26.6 degrees, which is the bicycle-model steer angle; the
+            // wheels get it times gainFactor.
+            float alpha = ComputeAlpha(_ICR2, pb, pf) * gainFactor;
             DrawLines(pm2, intersectionTan1, pb, pf);
-            wheelFL.steerAngle = alpha * gainFactor;
-            wheelFR.steerAngle = alpha * gainFactor;
+            wheelFL.steerAngle = alpha;
+            wheelFR.steerAngle = alpha;
             Debug.Log("alpha = " + alpha);
 
             
@@ -249,11 +250,11 @@ public class ICRTrailer : MonoBehaviour
             float angle1 = computeAlpha(pb, pf, _ICR);
             // Derive the Ackermann steering angle
 
-            float alpha = ComputeAlpha(_ICR, pb, pf);
+            float alpha = ComputeAlpha(_ICR, pb, pf) * gainFactor;
 
             DrawLines(pm, intersectionTan2, pb, pf);
-            wheelFL.steerAngle = alpha * gainFactor;
-            wheelFR.steerAngle = alpha * gainFactor;
+            wheelFL.steerAngle = alpha;
+            wheelFR.steerAngle = alpha;
             Debug.Log("alpha = " + alpha);
             Debug.Log("angle = " + angle1);
             if (alpha > maxSteerAngle)
@@ -657,7 +658,7 @@ public class ICRTrailer : MonoBehaviour
     }
     bool isPositiveAngle(Vector3 icr)
     {
-        icr = transform.worldToLocalMatrix * transform.position;
+        icr = transform.worldToLocalMatrix.MultiplyPoint(icr);
         if (icr.x > 0) return true;
         else return false;
     }

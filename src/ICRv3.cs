@@ -201,9 +201,9 @@ public class ICRv3 : MonoBehaviour
             _ICR2 = ComputeICR(_pp2, _pb, _pm2, next_ICR_rotation);
 
             float angle_pbpptransf = computeAlpha(_pb, _pb_front, _ICR2);
-            float computedAlpha = ComputeAlpha(_ICR2, _pb, _pb_front);
-            wheelFL.steerAngle = computedAlpha * gainFactor;
-            wheelFR.steerAngle = computedAlpha * gainFactor;
+            float computedAlpha = ComputeAlpha(_ICR2, _pb, _pb_front) * gainFactor;
+            wheelFL.steerAngle = computedAlpha;
+            wheelFR.steerAngle = computedAlpha;
             Debug.Log("alpha = " + computedAlpha.ToString());
             // Clamps to ±maxSteerAngle. The clamped value is the steer angle the front wheels keep
             // for this step.
@@ -234,9 +234,9 @@ public class ICRv3 : MonoBehaviour
             _ICR = ComputeICR(_pp, _pb, _pm, current_ICR_rotation);
 
             float angle_pbpptransf = computeAlpha(_pb, _pb_front, _ICR);
-            float computedAlpha = ComputeAlpha(_ICR, _pb, _pb_front);
-            wheelFL.steerAngle = computedAlpha * gainFactor;
-            wheelFR.steerAngle = computedAlpha * gainFactor;
+            float computedAlpha = ComputeAlpha(_ICR, _pb, _pb_front) * gainFactor;
+            wheelFL.steerAngle = computedAlpha;
+            wheelFR.steerAngle = computedAlpha;
             Debug.Log("alpha = " + computedAlpha.ToString());
             Debug.Log("angle = " + angle_pbpptransf.ToString());
             if (computedAlpha > maxSteerAngle)
@@ -704,7 +704,7 @@ public class ICRv3 : MonoBehaviour
 
     private bool isPositiveAngle(Vector3 icr)
     {
-        icr = transform.worldToLocalMatrix * transform.position;
+        icr = transform.worldToLocalMatrix.MultiplyPoint(icr);
         if (icr.x > 0) return true;
         else return false;
     }

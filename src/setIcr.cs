@@ -40,13 +40,13 @@ public class setIcr : MonoBehaviour
         Vector3 icr = Vector3.zero;
 
         Vector3 _pp = pp.position;
-        _pp = this.transform.worldToLocalMatrix * _pp;
+        _pp = this.transform.worldToLocalMatrix.MultiplyPoint(_pp);
         Vector3 _pb = pb.position;
-        _pb = this.transform.worldToLocalMatrix * _pb;
+        _pb = this.transform.worldToLocalMatrix.MultiplyPoint(_pb);
         Vector3 _pm = pm.position;
-        _pm = this.transform.worldToLocalMatrix * _pm;
+        _pm = this.transform.worldToLocalMatrix.MultiplyPoint(_pm);
         Vector3 _randomPoint = randomPoint.position;
-        _randomPoint = this.transform.worldToLocalMatrix * _randomPoint;
+        _randomPoint = this.transform.worldToLocalMatrix.MultiplyPoint(_randomPoint);
 
         //just local x and z need to find x,z of icr
         _pp.y = 0;
@@ -68,8 +68,8 @@ public class setIcr : MonoBehaviour
 
         //parallel lines have no single intersection
         float matDet = a1 * b2 - a2 * b1;
-        // With a near-zero determinant icr keeps its zero components, so the returned point is the
-        // zero vector.
+        // With a near-zero determinant icr keeps its zero components, so the returned point is this
+        // object's origin.
         if (matDet <= 0.0001 && matDet >= -0.0001)
         {
             Debug.Log("lines are parallel");
@@ -79,7 +79,7 @@ public class setIcr : MonoBehaviour
             icr.x = (b2 * c1 - b1 * c2) / matDet;
             icr.z = (a1 * c2 - a2 * c1) / matDet;
         }
-        icr = this.transform.localToWorldMatrix * icr;
+        icr = this.transform.localToWorldMatrix.MultiplyPoint(icr);
 
         return icr;
     }

@@ -401,7 +401,7 @@ public class traction : MonoBehaviour
     }
     private bool isPositiveAngle(Vector3 icr)
     {
-        icr = this.transform.worldToLocalMatrix * this.transform.position;
+        icr = this.transform.worldToLocalMatrix.MultiplyPoint(icr);
         if (icr.x > 0)
             return true;
         else return false;

@@ -29,11 +29,12 @@ public class ControllerTests : SceneTest
         Set(car, "lookDistance", 4);
         Set(car, "maxSteerAngle", maxSteerAngle);
         Set(car, "maxMotorTorque", 300);
+        Set(car, "gainFactor", 1);
         return car;
     }
 
     [Fact]
-    public void Carrot_steers_alpha_over_maxSteerAngle_from_the_front_axle_and_advances_within_half_a_unit()
+    public void Carrot_steers_alpha_within_maxSteerAngle_from_the_front_axle_advances_within_half_a_unit_and_cuts_torque()
     {
         Route(V(0, 0, 0.4f), V(5, 0, 10), V(15, 0, 20));
         Carrot carrot = Car<Carrot>();
@@ -45,13 +46,24 @@ public class ControllerTests : SceneTest
         // the origin; the ray pp-to-origin against the axis front-to-rear (0,0,-3) is -atan(0.3125).
         Frame();
         Assert.Equal(Degrees(-Math.Atan(0.3125)), carrot.alpha, 3);
-        Assert.Equal(carrot.alpha / 45, carrot.wheelFL.steerAngle, 5);
-        Assert.Equal(carrot.alpha / 45, carrot.wheelFR.steerAngle, 5);
+        Assert.Equal(carrot.alpha, carrot.wheelFL.steerAngle, 5);
+        Assert.Equal(carrot.alpha, carrot.wheelFR.steerAngle, 5);
         Assert.Equal(new[] { 0f, 0f, 300f, 300f }, new[] { carrot.wheelFL.motorTorque, carrot.wheelFR.motorTorque, carrot.wheelRL.motorTorque, carrot.wheelRR.motorTorque });
 
-        // The car stood 0.4 from node 0, so it moved on: segment 1 maps pb to pp (-4, 0, 1).
+        // The car stood 0.4 from node 0, so it moved on: segment 1 maps pb to pp (-4, 0, 1), and
+        // alpha atan(4) is clamped. The marker shows pb's foot on the segment's line.
         Frame();
         Assert.Equal(Degrees(Math.Atan(4)), carrot.alpha, 3);
+        Assert.Equal(45, carrot.wheelFL.steerAngle, 3);
+        AssertNear(V(-3, 0, 2), carrot.capsuleDebugPp.transform.position);
+
+        // The carrot lies lookDistance along the segment's reverse, (-3,0,-3) for 3√2: pp to it is
+        // (1,0,-4). At 100 rpm (18.8 km/h) both rear wheels lose torque.
+        carrot.lookDistance = 3 * (float)Math.Sqrt(2);
+        carrot.wheelFL.rpm = 100;
+        Frame();
+        Assert.Equal(Degrees(Math.Atan(0.25)), carrot.wheelFL.steerAngle, 3);
+        Assert.Equal(new[] { 0f, 0f }, new[] { carrot.wheelRL.motorTorque, carrot.wheelRR.motorTorque });
     }
 
     [Fact]
@@ -87,7 +99,8 @@ public class ControllerTests : SceneTest
     {
         Transform[] nodes = Route(V(3, 0, -10), V(3, 0, 30), V(13, 0, 40));
         CarrotV3 carrot = Car<CarrotV3>();
-        carrot.lookDistance = 4;
+        carrot.lookDistance = 8;
+        carrot.maxSteerAngle = 25;
         carrot.maxMotorTorque = 300;
         carrot.maxSpeed = 10;
 
@@ -96,14 +109,19 @@ public class ControllerTests : SceneTest
         AssertNear(V(0, 0, -1), nodes[1].TransformDirection(Vector3.forward));
         AssertNear(Vector3.Normalize(V(-1, 0, -1)), nodes[2].TransformDirection(Vector3.forward));
 
-        // pb (0,0,-1) projects to (3,0,-1); the carrot lies 4 further on, at (3,0,3). The steer is
-        // the cosine between the heading and pb-to-carrot (3,0,4).
+        // pb (0,0,-1) projects to (3,0,-1); the carrot lies 8 further on, at (3,0,7). The steer is
+        // the signed angle from the heading to pb-to-carrot (3,0,8), under the 30 degree threshold.
         AssertNear(V(0, 0, -1), carrot.capsuleDebugPb.transform.position);
         AssertNear(V(3, 0, -1), carrot.capsuleDebugPp.transform.position);
-        AssertNear(V(3, 0, 3), carrot.capsuleDebugPc.transform.position);
-        Assert.Equal(0.8f, carrot.wheelFL.steerAngle, 4);
-        Assert.Equal(0.8f, carrot.wheelFR.steerAngle, 4);
+        AssertNear(V(3, 0, 7), carrot.capsuleDebugPc.transform.position);
+        Assert.Equal(Degrees(Math.Atan(3.0 / 8)), carrot.wheelFL.steerAngle, 3);
+        Assert.Equal(Degrees(Math.Atan(3.0 / 8)), carrot.wheelFR.steerAngle, 3);
         Assert.Equal(300, carrot.wheelRL.motorTorque);
+
+        // 100 rpm is 18.8 km/h, over maxSpeed: both rear wheels lose torque.
+        carrot.wheelFL.rpm = 100;
+        Frame();
+        Assert.Equal(new[] { 0f, 0f }, new[] { carrot.wheelRL.motorTorque, carrot.wheelRR.motorTorque });
     }
 
     [Fact]
@@ -198,10 +216,12 @@ public class ControllerTests : SceneTest
 
     /// <summary>
     /// Drives each follower through its route's waypoints and 5 m past the last one, heading along
-    /// each segment: the route wraps to its start instead of reading past its end.
+    /// each segment: the route wraps to its start, or CarrotV2 keeps its last segment, instead of
+    /// reading past its end.
     /// </summary>
     [Theory]
     [InlineData("Carrot")]
+    [InlineData("CarrotV2")]
     [InlineData("CarrotV3")]
     [InlineData("ICRv3")]
     [InlineData("ICRTrailer")]
@@ -211,6 +231,7 @@ public class ControllerTests : SceneTest
         MonoBehaviour follower = name switch
         {
             "Carrot" => Car<Carrot>(),
+            "CarrotV2" => Car<CarrotV2>(),
             "CarrotV3" => Car<CarrotV3>(),
             "ICRv3" => Car<ICRv3>(),
             _ => Car<ICRTrailer>(),

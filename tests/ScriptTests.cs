@@ -48,9 +48,14 @@ public class ScriptTests : SceneTest
         AssertNear(V(5f / 3, 0, 7f / 3), icr._ICR.position);
         Assert.DoesNotContain("lines are parallel", log.ToString());
 
+        // Moved to (2,3,1), the object's local XZ plane is y = 3.
+        icr.transform.position = V(2, 3, 1);
+        Frame();
+        AssertNear(V(5f / 3, 3, 7f / 3), icr._ICR.position);
+
         icr._randomPoint.position = V(1, 0, 6);
         Frame();
-        AssertNear(Vector3.zero, icr._ICR.position);
+        AssertNear(V(2, 3, 1), icr._ICR.position);
         Assert.Contains("lines are parallel", log.ToString());
     }
 

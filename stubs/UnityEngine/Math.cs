@@ -172,7 +172,7 @@ namespace UnityEngine
             return new Vector4 { x = r.X, y = r.Y, z = r.Z, w = r.W };
         }
 
-        internal Vector3 MultiplyPoint(Vector3 p) { return Vector3.From(Num.Vector3.Transform(p.ToNumerics(), rows)); }
+        public Vector3 MultiplyPoint(Vector3 p) { return Vector3.From(Num.Vector3.Transform(p.ToNumerics(), rows)); }
 
         /// <summary>Translation, rotation and scale: scale first, then rotate, then move.</summary>
         internal static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
@@ -197,5 +197,6 @@ namespace UnityEngine
         public static float Cos(float f) { return (float)Math.Cos(f); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Acos(float f) { return (float)Math.Acos(f); }
+        public static float Clamp(float value, float min, float max) { return Math.Clamp(value, min, max); }
     }
 }
