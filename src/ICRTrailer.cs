@@ -270,7 +270,7 @@ public class ICRTrailer : MonoBehaviour
         }
 
         // Full 3D speed in metres per second, vertical motion included.
-        float currentSpeed = Mathf.Sqrt(Mathf.Pow(rb.velocity.x, 2) +
+        float speed = Mathf.Sqrt(Mathf.Pow(rb.velocity.x, 2) +
                                 Mathf.Pow(rb.velocity.y, 2) +
                                 Mathf.Pow(rb.velocity.z, 2));
         currentSteer = wheelFR.steerAngle;
@@ -279,7 +279,7 @@ public class ICRTrailer : MonoBehaviour
         // whatever maxMotorTorque the last slope branch left.
         if ((nodes[currentNode].position.y < nodes[currentNode + 1].position.y))
         {
-            if (currentSpeed < 4)
+            if (speed < 4)
             {
                 maxMotorTorque = 50 * 80;
                 wheelRL.motorTorque = maxMotorTorque;
@@ -299,7 +299,7 @@ public class ICRTrailer : MonoBehaviour
         }
         else if ((nodes[currentNode].position.y > nodes[currentNode + 1].position.y))
         {
-            if (currentSpeed < 2)
+            if (speed < 2)
             {
                 maxMotorTorque = 50 * 2;
                 wheelRL.motorTorque = maxMotorTorque;
@@ -328,7 +328,7 @@ public class ICRTrailer : MonoBehaviour
         }
         else
         {
-            if (currentSpeed < 6)
+            if (speed < 6)
             {
                 Debug.Log("Piano");
                 wheelRL.motorTorque = ( maxMotorTorque);

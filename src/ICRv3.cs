@@ -137,11 +137,11 @@ public class ICRv3 : MonoBehaviour
 
         // The implicit Vector4 has w = 0, so the matrix applies rotation and scale but no
         // translation. pr therefore lies 10 scaled units from pm, perpendicular to pb–pd.
-        Vector3 up = new Vector3(0, 0, -10);
-        Vector3 pr = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * up);
-        Vector3 pr2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * up);
-        Vector3 pr_opposite = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * -up);
-        Vector3 pr2_opposite = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * -up);
+        Vector3 axisPlane = new Vector3(0, 0, -10);
+        Vector3 pr = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * axisPlane);
+        Vector3 pr2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * axisPlane);
+        Vector3 pr_opposite = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * -axisPlane);
+        Vector3 pr2_opposite = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * -axisPlane);
 
         Vector3 _pp_in_car_ref = transform.worldToLocalMatrix * _pp;
         Vector3 _pp2_in_car_ref = transform.worldToLocalMatrix * _pp2;
@@ -253,14 +253,14 @@ public class ICRv3 : MonoBehaviour
 
         drawLineRenderer();
 
-        float s = Mathf.Sqrt((Mathf.Pow(rb.velocity.x, 2)) + (Mathf.Pow(rb.velocity.y, 2)) + (Mathf.Pow(rb.velocity.z, 2)));
+        float speed = Mathf.Sqrt((Mathf.Pow(rb.velocity.x, 2)) + (Mathf.Pow(rb.velocity.y, 2)) + (Mathf.Pow(rb.velocity.z, 2)));
         currentSteer = wheelFR.steerAngle;
 
         // Ground type comes only from the two node heights, and flat means the y values are
         // exactly equal.
         if (nodes[currentNode].position.y < nodes[currentNode + 1].position.y)
         {
-            if (s < 4)
+            if (speed < 4)
             {
                 // This writes the maxMotorTorque field, not only the wheels. The flat-ground and
                 // slow-down steps later use whichever value this branch or the downhill branch set
@@ -296,7 +296,7 @@ public class ICRv3 : MonoBehaviour
             Debug.Log("Discesa");
             // Reverse torque keeps downhill speed near 5. At or below that speed the wheels roll
             // with zero torque.
-            if (s > 5)
+            if (speed > 5)
             {
                 maxMotorTorque = 2000;
                 wheelFL.motorTorque = -maxMotorTorque;
@@ -310,7 +310,7 @@ public class ICRv3 : MonoBehaviour
         }
         else
         {
-            if (s < 6)
+            if (speed < 6)
             {
                 Debug.Log("Piano");
                 wheelFL.motorTorque = maxMotorTorque;
@@ -696,9 +696,9 @@ public class ICRv3 : MonoBehaviour
     /// </summary>
     private float computeAlpha(Vector3 pb, Vector3 pbFront, Vector3 ICR)
     {
-        Vector3 pburFrontNorm = Vector3.Normalize(pb - ICR);
-        Vector3 pbNorm = Vector3.Normalize(pbFront - ICR);
-        float r = Vector3.Dot(pbNorm, pburFrontNorm);
+        Vector3 pbNorm = Vector3.Normalize(pb - ICR);
+        Vector3 pbFrontNorm = Vector3.Normalize(pbFront - ICR);
+        float r = Vector3.Dot(pbFrontNorm, pbNorm);
         return Mathf.Acos(r) * (180 / Mathf.PI);
     }
 
@@ -732,8 +732,8 @@ public class ICRv3 : MonoBehaviour
         Vector3 point1 = p1;
         p1.y = transform.position.y;
 
-        float adjx = point1.z - (point1.x * m);
-        return adjx; ;
+        float q = point1.z - (point1.x * m);
+        return q;
     }
 
 
@@ -745,7 +745,7 @@ public class ICRv3 : MonoBehaviour
     {
 
         Color CarDebugColor = new Color(0.9432f, 0.6671f, 0.1468f, 0f);
-        Color LanDebugColor = new Color(0.3692f, 0.3794f, 0.3794f, 0f);
+        Color LaneDebugColor = new Color(0.3692f, 0.3794f, 0.3794f, 0f);
         if (isPp2(nodes[currentNode], nodes[currentNode + 1], capsuleDebugpp.transform.position))
         {
 
@@ -766,7 +766,7 @@ public class ICRv3 : MonoBehaviour
 
             lr6.SetPosition(0, nodes[currentNode].transform.position);
             lr6.SetPosition(1, nodes[currentNode + 1].transform.position);
-            lr1.material.color = LanDebugColor;
+            lr1.material.color = LaneDebugColor;
             lr2.material.color = CarDebugColor;
             lr3.material.color = Color.green;
             lr4.material.color = Color.yellow;
@@ -793,7 +793,7 @@ public class ICRv3 : MonoBehaviour
 
             lr5.SetPosition(0, capsuleDebugpbFront.transform.position);
             lr5.SetPosition(1, capsuleDebugICR.transform.position);
-            lr1.material.color = LanDebugColor;
+            lr1.material.color = LaneDebugColor;
             lr2.material.color = CarDebugColor;
             lr3.material.color = Color.green;
             lr4.material.color = Color.yellow;

@@ -287,10 +287,10 @@ public class traction : MonoBehaviour
     {
         node0.transform.LookAt(node1);
         node1.transform.LookAt(node0);
-        Vector3 direction = node0.transform.InverseTransformPoint(pp);
-        Vector3 direction1 = node1.transform.InverseTransformPoint(pp);
+        Vector3 localPointNode0 = node0.transform.InverseTransformPoint(pp);
+        Vector3 localPointNode1 = node1.transform.InverseTransformPoint(pp);
 
-        if (direction.z > 0 && direction1.z > 0)
+        if (localPointNode0.z > 0 && localPointNode1.z > 0)
         {
             return false;
         }
@@ -432,7 +432,7 @@ public class traction : MonoBehaviour
     {
         Color eletOrange = new Color(0.9432f, 0.6671f, 0.1468f, 0f);
 
-        Color asphAltBlack = new Color(0.3692f, 0.3794f, 0.3794f, 0f);
+        Color asphaltBlack = new Color(0.3692f, 0.3794f, 0.3794f, 0f);
 
         // Uses the second set of markers when pp is outside the current segment. Needs nodes to
         // hold at least currentNode + 2 entries.
@@ -460,7 +460,7 @@ public class traction : MonoBehaviour
 
 
 
-            lr1.material.color = asphAltBlack;
+            lr1.material.color = asphaltBlack;
             lr2.material.color = eletOrange;
             lr3.material.color = Color.green;
             lr4.material.color = Color.yellow;
@@ -485,7 +485,7 @@ public class traction : MonoBehaviour
             lr5.SetPosition(1, capsuleDebugICR.transform.position);
 
 
-            lr1.material.color = asphAltBlack;
+            lr1.material.color = asphaltBlack;
             lr2.material.color = eletOrange;
             lr3.material.color = Color.green;
             lr4.material.color = Color.yellow;
