@@ -153,8 +153,6 @@ public class CarrotV3 : MonoBehaviour
         plane.transform.position = midpoint;
         plane.transform.LookAt(node0);
         denominatorPlane.transform.LookAt(node0);
-        Vector3 newRotation = plane.transform.rotation.eulerAngles;
-        newRotation.z = 90;
         plane.transform.rotation = Quaternion.Euler(new Vector3(plane.transform.rotation.eulerAngles.x, plane.transform.rotation.eulerAngles.y, 90));
 
         GameObject compensator = new GameObject();

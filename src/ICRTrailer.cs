@@ -454,15 +454,13 @@ public class ICRTrailer : MonoBehaviour
         plane0.transform.position = avgPos;
         plane0.transform.LookAt(node0);
         plane1.transform.LookAt(node0);
-        Vector3 test = plane0.transform.rotation.eulerAngles;
-        test.z = 90;
         plane0.transform.rotation = Quaternion.Euler(new Vector3(plane0.transform.rotation.eulerAngles.x, plane0.transform.rotation.eulerAngles.y, 90));
-        GameObject empty11 = new GameObject();
-        empty11.transform.position = pb;
-        empty11.transform.SetParent(plane1.transform);
-        empty11.transform.localPosition = new Vector3(empty11.transform.localPosition.x, 0, empty11.transform.localPosition.z);
-        empty11.transform.SetParent(plane0.transform);
-        empty11.transform.localPosition = new Vector3(empty11.transform.localPosition.x, 0, empty11.transform.localPosition.z);
+        GameObject compensator = new GameObject();
+        compensator.transform.position = pb;
+        compensator.transform.SetParent(plane1.transform);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
+        compensator.transform.SetParent(plane0.transform);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
 
 
         GameObject punto0 = new GameObject();
@@ -479,7 +477,7 @@ public class ICRTrailer : MonoBehaviour
             Destroy(punto1);
             Destroy(plane1);
             Destroy(plane0);
-            return empty11.transform.position;
+            return compensator.transform.position;
     }
 
     /// <summary>

@@ -461,51 +461,48 @@ public class ICRv3 : MonoBehaviour
     /// </summary>
     public Vector3 projectOnSegment(Transform node0, Transform node1, Vector3 pb)
     {
-        GameObject temp1 = GameObject.CreatePrimitive(PrimitiveType.Plane);
-        GameObject temp0 = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        GameObject denominatorPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
 
-        var planeCollider1 = temp1.GetComponent<MeshCollider>();
-        var planeCollider0 = temp0.GetComponent<MeshCollider>();
+        var mc = plane.GetComponent<MeshCollider>();
+        var mcDenom = denominatorPlane.GetComponent<MeshCollider>();
 
         // Colliders are disabled so these short-lived planes cannot touch the vehicle during the
         // step they exist.
-        planeCollider0.enabled = false;
-        planeCollider1.enabled = false;
+        mcDenom.enabled = false;
+        mc.enabled = false;
         Vector3 center = node1.position + node0.position;
         center /= 2;
-        temp0.transform.position = center;
-        temp1.transform.position = center;
+        denominatorPlane.transform.position = center;
+        plane.transform.position = center;
 
-        temp1.transform.LookAt(node0);
-        temp0.transform.LookAt(node0);
+        plane.transform.LookAt(node0);
+        denominatorPlane.transform.LookAt(node0);
 
 
-        Vector3 rotationTemp1 = temp1.transform.rotation.eulerAngles;
-
-        rotationTemp1.z = 90;
         // Rolling 90 degrees about the forward axis makes this plane's local y the second
         // perpendicular, which the second zeroing below removes.
-        temp1.transform.rotation = Quaternion.Euler(new Vector3(temp1.transform.rotation.eulerAngles.x, temp1.transform.rotation.eulerAngles.y, 90));
+        plane.transform.rotation = Quaternion.Euler(new Vector3(plane.transform.rotation.eulerAngles.x, plane.transform.rotation.eulerAngles.y, 90));
 
-        GameObject temp2 = new GameObject();
-        temp2.transform.position = pb;
+        GameObject compensator = new GameObject();
+        compensator.transform.position = pb;
 
         // SetParent keeps the world position, so each zeroing drops only one perpendicular
         // component.
-        temp2.transform.SetParent(temp0.transform);
-        temp2.transform.localPosition = new Vector3(temp2.transform.localPosition.x, 0, temp2.transform.localPosition.z);
-        temp2.transform.SetParent(temp1.transform);
-        temp2.transform.localPosition = new Vector3(temp2.transform.localPosition.x, 0, temp2.transform.localPosition.z);
+        compensator.transform.SetParent(denominatorPlane.transform);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
+        compensator.transform.SetParent(plane.transform);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
 
 
 
 
-        GameObject temp3 = new GameObject();
-        GameObject temp4 = new GameObject();
-        temp3.transform.position = node0.position;
-        temp4.transform.position = node1.position;
-        temp3.transform.LookAt(node1);
-        temp4.transform.LookAt(node0);
+        GameObject punto0 = new GameObject();
+        GameObject punto1 = new GameObject();
+        punto0.transform.position = node0.position;
+        punto1.transform.position = node1.position;
+        punto0.transform.LookAt(node1);
+        punto1.transform.LookAt(node0);
 
         // LookAt rotates the path nodes themselves, and isPp2 relies on each node facing the
         // other.
@@ -514,13 +511,13 @@ public class ICRv3 : MonoBehaviour
 
 
 
-        Destroy(temp3);
-        Destroy(temp4);
-        // Destroy is deferred to the end of the frame, so temp2's position can still be read here.
-        // temp2 is a child of temp1 by now and is destroyed with it.
-        Destroy(temp0);
-        Destroy(temp1);
-        return temp2.transform.position;
+        Destroy(punto0);
+        Destroy(punto1);
+        // Destroy is deferred to the end of the frame, so compensator's position can still be read
+        // here. compensator is a child of plane by now and is destroyed with it.
+        Destroy(denominatorPlane);
+        Destroy(plane);
+        return compensator.transform.position;
 
     }
 

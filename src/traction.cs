@@ -154,60 +154,58 @@ public class traction : MonoBehaviour
     /// </summary>
     public Vector3 projectOnSegment(Transform node0, Transform node1, Vector3 pb)
     {
-        GameObject pb2 = GameObject.CreatePrimitive(PrimitiveType.Plane);
-        GameObject test1 = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
+        GameObject denominatorPlane = GameObject.CreatePrimitive(PrimitiveType.Plane);
 
-        MeshCollider pb2Collider = pb2.GetComponent<MeshCollider>();
-        MeshCollider testCollider = test1.GetComponent<MeshCollider>();
+        MeshCollider mc = plane.GetComponent<MeshCollider>();
+        MeshCollider mcDenom = denominatorPlane.GetComponent<MeshCollider>();
 
-        testCollider.enabled = false;
-        pb2Collider.enabled = false;
+        mcDenom.enabled = false;
+        mc.enabled = false;
 
 
         Vector3 middle = node1.position + node0.position;
         middle = middle / 2;
 
-        test1.transform.position = middle;
-        pb2.transform.position = middle;
+        denominatorPlane.transform.position = middle;
+        plane.transform.position = middle;
 
-        pb2.transform.LookAt(node0);
-        test1.transform.LookAt(node0);
+        plane.transform.LookAt(node0);
+        denominatorPlane.transform.LookAt(node0);
 
-        Vector3 rotation = pb2.transform.rotation.eulerAngles;
-        rotation.z = 90;
-        pb2.transform.rotation = Quaternion.Euler(new Vector3(pb2.transform.rotation.eulerAngles.x, pb2.transform.rotation.eulerAngles.y, 90));
+        plane.transform.rotation = Quaternion.Euler(new Vector3(plane.transform.rotation.eulerAngles.x, plane.transform.rotation.eulerAngles.y, 90));
 
-        GameObject test2 = new GameObject();
-        test2.transform.position = pb;
-        test2.transform.SetParent(test1.transform);
+        GameObject compensator = new GameObject();
+        compensator.transform.position = pb;
+        compensator.transform.SetParent(denominatorPlane.transform);
 
-        test2.transform.localPosition = new Vector3(test2.transform.localPosition.x, 0, test2.transform.localPosition.z);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
 
-        test2.transform.SetParent(pb2.transform);
-        test2.transform.localPosition = new Vector3(test2.transform.localPosition.x, 0, test2.transform.localPosition.z);
+        compensator.transform.SetParent(plane.transform);
+        compensator.transform.localPosition = new Vector3(compensator.transform.localPosition.x, 0, compensator.transform.localPosition.z);
 
-        GameObject test3 = new GameObject();
-        GameObject test4 = new GameObject();
+        GameObject punto0 = new GameObject();
+        GameObject punto1 = new GameObject();
 
-        test3.transform.position = node0.position;
-        test4.transform.position = node1.position;
+        punto0.transform.position = node0.position;
+        punto1.transform.position = node1.position;
 
-        test3.transform.LookAt(node1);
-        test4.transform.LookAt(node0);
+        punto0.transform.LookAt(node1);
+        punto1.transform.LookAt(node0);
 
         node0.transform.LookAt(node1);
         node1.transform.LookAt(node0);
 
-        // Destroy is deferred to the end of the frame, so test2 still has a valid position when
-        // read below. As a child of pb2 it is destroyed along with it.
-        Destroy(test3);
-        Destroy(test4);
-        Destroy(test1);
-        Destroy(pb2);
+        // Destroy is deferred to the end of the frame, so compensator still has a valid position
+        // when read below. As a child of plane it is destroyed along with it.
+        Destroy(punto0);
+        Destroy(punto1);
+        Destroy(denominatorPlane);
+        Destroy(plane);
 
 
 
-        return test2.transform.position;
+        return compensator.transform.position;
 
     }
     // Determines the intersection point of two lines, each given by a point and a direction.
