@@ -21,17 +21,9 @@ public class CarWheel : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        float diffrpm = targetWheel.rpm;
-
         targetWheel.GetWorldPose(out wheelPosition, out wheelRotation);
 
-        diffrpm -= targetWheel.rpm;
-        // diffrpm is computed from two reads of rpm around GetWorldPose but is not used
-        // afterwards.
-        diffrpm = 10 * Mathf.Abs(diffrpm);
-
         Vector3 myRot = Vector3.zero;
-        Vector3 anglefw = wheelRotation.eulerAngles;
 
         if (transform.name == "leftFront")
         {

@@ -89,15 +89,11 @@ public class CarrotV2 : MonoBehaviour
         pp.y = transform.position.y;
         Vector3 carrot = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pbFront);
 
-        Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
         Vector3 directionVector = Vector3.Normalize(nodes[currentNode + 1].position - nodes[currentNode].position);
 
         // Example: pp (0,0,0), segment heading +z and lookDistance 20 give Pc (0,0,20).
         // lookDistance comes from the on-screen slider.
         Vector3 Pc = pp + lookDistance * directionVector;
-        Vector3 PC = Pc - pb;
-
-        Vector3 deltaRear = Vector3.Normalize(pbFront - pb);
 
         capsuleDebugpc.transform.position = Pc;
 
@@ -280,7 +276,6 @@ public class CarrotV2 : MonoBehaviour
 
     void brake()
     {
-        Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
         if (currentNode >= (nodes.Count / 2) + 2)
         {
             wheelRL.motorTorque = -maxMotorTorque;

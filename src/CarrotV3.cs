@@ -201,14 +201,10 @@ public class CarrotV3 : MonoBehaviour
         pbFront = pbFront / 2;
 
         Vector3 pp = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pb);
-        Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
         Vector3 directionVector = Vector3.Normalize(nodes[currentNode + 1].position - nodes[currentNode].position);
 
         Vector3 Pc = pp + lookDistance * directionVector;
         Vector3 PC = Pc - pb;
-
-        Vector3 deltaRear = Vector3.Normalize(pbFront - pb);
-        Vector3 goalDir = nodes[currentNode + 1].position - Pc;
 
         capsuleDebugPb.transform.position = pb;
         capsuleDebugPc.transform.position =Pc;

@@ -90,8 +90,6 @@ public class ICRTrailer : MonoBehaviour
 
         Vector3 pfProjected = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pf);  //random point straightforward on pf
 
-        Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
-
         Vector3 normalizedDirection = Vector3.Normalize(nodes[currentNode + 1].position - nodes[currentNode].position);
 
 
@@ -134,24 +132,10 @@ public class ICRTrailer : MonoBehaviour
         Vector3 v1globalFront = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * axisPlane);
         Vector3 v1globalFront2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * axisPlane);
         
-
-        Vector3 v1globalBack = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * -axisPlane);
-        Vector3 v1globalBack2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * -axisPlane);
-        
-        Vector3 ppLocal = transform.worldToLocalMatrix * pp;
-        Vector3 ppLocal2 = transform.worldToLocalMatrix * pp2;
-
-
-
-        Vector3 v1localFront = transform.worldToLocalMatrix * v1globalFront;
-        Vector3 v1localFront2 = transform.worldToLocalMatrix * v1globalFront2;
-
         ClosestPointsOnTwoLines(out Vector3 intersectionA, out Vector3 intersectionB, pb, pp2 - pb, pm, v1globalFront - pm);
         ClosestPointsOnTwoLines(out Vector3 intersectionAFront, out Vector3 intersectionBFront, pb, pp2 - pb, pm2, v1globalFront2 - pm2);
 
         float m = computeAngularCoeff(pb, pd);
-
-        float q = computeQ(m, pd);
 
         // Derive the line equation for the chord of reference
         float mgiusto = computeAngularCoeff(nodes[currentNode].position, nodes[currentNode + 1].position);
@@ -181,8 +165,6 @@ public class ICRTrailer : MonoBehaviour
 
         float mbigproj = computeAngularCoeff(pb, pd2);
 
-        float qbigproj = computeQ(m, pd2);
-
         float mpp2 = -(1 / mbigproj);
 
         float qpp2 = computeQ(mpp2, pm2);
@@ -211,7 +193,6 @@ public class ICRTrailer : MonoBehaviour
             // The turn centre is where the line pb to pp meets the bisector, which passes through
             // pm2 and ICR2.
             _ICR2 = ComputeICR(pp2, pb, pm2, ICR2);
-            float angle2 = computeAlpha(pb, pf, _ICR2);
 
             // Signed angle at the turn centre between the rays to the rear and front axle centres,
             // about the body's up axis. For a centre 10 to the side of pb with a wheelbase of 5,
@@ -360,7 +341,6 @@ public class ICRTrailer : MonoBehaviour
             wheelRR1.motorTorque = maxMotorTorque / 2;
             Debug.Log("Rallento");
         }
-        float distance = Vector3.Magnitude(nodes[currentNode + 1].position - nodes[currentNode].position); // len = root (dx^2+dy^2+dz^2)
         // Moves to the next segment once the front axle's projection comes within 3 of the end
         // node.
         if (distanceToTarget < 3)
@@ -515,7 +495,6 @@ public class ICRTrailer : MonoBehaviour
     {
         MeshCollider colliderp2 = plane1ICR.GetComponent<MeshCollider>();
         colliderp2.enabled = false;
-        MeshCollider collider1 = plane0ICR.GetComponent<MeshCollider>();
 
         plane0ICR.layer = 9;
         plane1ICR.layer = 9;

@@ -103,8 +103,6 @@ public class ICRv3 : MonoBehaviour
 
         Vector3 _pp_front = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], _pb_front);
 
-        Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
-
         // Look-ahead point, lookDistance along the segment from the projection. Example: _pp
         // (0,y,0), a segment along +x and lookDistance 20 give _pd (20,y,0).
         Vector3 d = Vector3.Normalize(nodes[currentNode + 1].position - nodes[currentNode].position);
@@ -140,14 +138,6 @@ public class ICRv3 : MonoBehaviour
         Vector3 axisPlane = new Vector3(0, 0, -10);
         Vector3 pr = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * axisPlane);
         Vector3 pr2 = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * axisPlane);
-        Vector3 pr_opposite = capsuleDebugpm.transform.position + (Vector3)(capsuleDebugpm.transform.localToWorldMatrix * -axisPlane);
-        Vector3 pr2_opposite = capsuleDebugpm2.transform.position + (Vector3)(capsuleDebugpm2.transform.localToWorldMatrix * -axisPlane);
-
-        Vector3 _pp_in_car_ref = transform.worldToLocalMatrix * _pp;
-        Vector3 _pp2_in_car_ref = transform.worldToLocalMatrix * _pp2;
-
-        Vector3 pr_in_car_ref = transform.worldToLocalMatrix * pr;
-        Vector3 pr2_in_car_ref = transform.worldToLocalMatrix * pr2;
 
         ClosestPointsOnTwoLines(out Vector3 p11, out Vector3 p12, _pb, _pp2 - _pb, _pm, pr - _pm);
         ClosestPointsOnTwoLines(out Vector3 p21, out Vector3 p22, _pb, _pp2 - _pb, _pm2, pr2 - _pm2);
@@ -156,7 +146,6 @@ public class ICRv3 : MonoBehaviour
         // through pm crosses the segment's line. Example: pb (0,0) and pd (4,4) give m 1,
         // perpendicular slope -1, pm (2,2) and q 4; a segment on z = 1 is crossed at (3, 1).
         float angularCoefficientp1 = computeAngularCoeff(_pb, _pd);
-        float qp1 = computeQ(angularCoefficientp1, _pd);
         float angularCoefficientpm = computeAngularCoeff(nodes[currentNode].position, nodes[currentNode + 1].position);
         float qpm = computeQ(angularCoefficientpm, nodes[currentNode].position);
         float angularCoefficient_pm_perp = -(1 / angularCoefficientp1);
@@ -172,7 +161,6 @@ public class ICRv3 : MonoBehaviour
         float angularCoefficientpp = computeAngularCoeff(nodes[currentNodepp2].position, nodes[currentNodepp2 + 1].position);
         float qpp = computeQ(angularCoefficientpp, nodes[currentNodepp2].position);
         float angularCoefficientp2 = computeAngularCoeff(_pb, _pd2);
-        float qp2 = computeQ(angularCoefficientp1, _pd2);
         float angularCoefficient_pm_perp2 = -(1 / angularCoefficientp2);
         float q_pm_perp2 = computeQ(angularCoefficient_pm_perp2, _pm2);
         Vector3 next_ICR_rotation;
@@ -200,7 +188,6 @@ public class ICRv3 : MonoBehaviour
 
             _ICR2 = ComputeICR(_pp2, _pb, _pm2, next_ICR_rotation);
 
-            float angle_pbpptransf = computeAlpha(_pb, _pb_front, _ICR2);
             float computedAlpha = ComputeAlpha(_ICR2, _pb, _pb_front) * gainFactor;
             wheelFL.steerAngle = computedAlpha;
             wheelFR.steerAngle = computedAlpha;
@@ -368,8 +355,6 @@ public class ICRv3 : MonoBehaviour
             wheelRR1.motorTorque = maxMotorTorque / 2;
             Debug.Log("Rallento");
         }
-        float d_src = (nodes[currentNode + 1].position - nodes[currentNode].position).magnitude;
-
 
         // Advances once the front-axle projection is within 3 units of the segment's end node.
         if (distance < 3)
@@ -556,7 +541,6 @@ public class ICRv3 : MonoBehaviour
         var planeCollider1 = plane1ICR.GetComponent<MeshCollider>();
         planeCollider1.enabled = false;
 
-        var planeCollider0 = plane0ICR.GetComponent<MeshCollider>();
         plane0ICR.layer = 9;
         plane1ICR.layer = 9;
         plane0ICR.transform.position = p0;

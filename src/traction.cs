@@ -249,7 +249,6 @@ public class traction : MonoBehaviour
     {
         MeshCollider planeCollider = plane1ICR.GetComponent<MeshCollider>();
         planeCollider.enabled = false;
-        MeshCollider plane0Collider = plane0ICR.GetComponent<MeshCollider>();
         plane0ICR.layer = 9;
         plane1ICR.layer = 9;
         plane0ICR.transform.position = p0;
