@@ -12,8 +12,8 @@ using Vector3 = UnityEngine.Vector3;
 /// </summary>
 public class CarrotV2 : MonoBehaviour
 {
-    public UnityEngine.Rigidbody rb;
-    public UnityEngine.Transform path;
+    public Rigidbody rb;
+    public Transform path;
     public float maxSteerAngle;
     public WheelCollider wheelFL; //anteriore sinistro
     public WheelCollider wheelFR; //anteriore destro
@@ -133,7 +133,7 @@ public class CarrotV2 : MonoBehaviour
     {
 
         float speed = Mathf.Sqrt(Mathf.Pow(rb.velocity.x, 2) + Mathf.Pow(rb.velocity.y, 2) + Mathf.Pow(rb.velocity.z, 2));
-        UnityEngine.Debug.Log("velocity: " + speed);
+        Debug.Log("velocity: " + speed);
         // Slope comes from the heights of the current segment's two nodes. Setting maxMotorTorque
         // here also changes the torque used later on flat stretches.
         if (nodes[currentNode].position.y < nodes[currentNode + 1].position.y) //Salita
@@ -147,7 +147,7 @@ public class CarrotV2 : MonoBehaviour
                 wheelRL1.motorTorque = maxMotorTorque;
                 wheelRR.motorTorque = maxMotorTorque;
                 wheelRR1.motorTorque = maxMotorTorque;
-                UnityEngine.Debug.Log("Salita");
+                Debug.Log("Salita");
             }
             else
             {
@@ -157,7 +157,7 @@ public class CarrotV2 : MonoBehaviour
                 wheelRR.motorTorque = 0;
                 wheelRL1.motorTorque = 0;
                 wheelRR1.motorTorque = 0;
-                UnityEngine.Debug.Log("Salita");
+                Debug.Log("Salita");
             }
 
 
@@ -170,7 +170,7 @@ public class CarrotV2 : MonoBehaviour
             wheelRL1.motorTorque = 0;
             wheelRR.motorTorque = 0;
             wheelRR1.motorTorque = 0;
-            UnityEngine.Debug.Log("Discesa");
+            Debug.Log("Discesa");
             if (speed > 5)
             {
                 maxMotorTorque = 3000;
@@ -180,7 +180,7 @@ public class CarrotV2 : MonoBehaviour
                 wheelRL1.motorTorque = -maxMotorTorque;
                 wheelRR.motorTorque = -maxMotorTorque;
                 wheelRR1.motorTorque = -maxMotorTorque;
-                UnityEngine.Debug.Log("Discesa");
+                Debug.Log("Discesa");
             }
         }
         else
@@ -191,7 +191,7 @@ public class CarrotV2 : MonoBehaviour
             // 4500 or 3000 from a slope.
             if (speed < 6) //Pianura
             {
-                UnityEngine.Debug.Log("Piano");
+                Debug.Log("Piano");
                 wheelFL.motorTorque = maxMotorTorque;
                 wheelFR.motorTorque = maxMotorTorque;
                 wheelRL.motorTorque = maxMotorTorque;
@@ -207,7 +207,7 @@ public class CarrotV2 : MonoBehaviour
                 wheelRL1.motorTorque = 0;
                 wheelRR.motorTorque = 0;
                 wheelRR1.motorTorque = 0;
-                UnityEngine.Debug.Log("Piano");
+                Debug.Log("Piano");
             }
         }
         // Runs after the slope branches and overrides them: on the last segment torque is cut and

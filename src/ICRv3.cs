@@ -175,11 +175,9 @@ public class ICRv3 : MonoBehaviour
         {
 
 
-            float slope;
-            slope = computeAngularCoeff(_pb, _pp2);
+            float slope = computeAngularCoeff(_pb, _pp2);
 
-            float b;
-            b = computeQ(slope, _pp2);
+            float b = computeQ(slope, _pp2);
             Vector3 t2;
             t2.x = (q_pm_perp2 - b) / (slope - angularCoefficient_pm_perp2);
             t2.y = transform.position.y;
@@ -207,11 +205,9 @@ public class ICRv3 : MonoBehaviour
         }
         else
         {
-            float slope;
-            slope = computeAngularCoeff(_pb, _pp);
+            float slope = computeAngularCoeff(_pb, _pp);
 
-            float b;
-            b = computeQ(slope, _pp);
+            float b = computeQ(slope, _pp);
             Vector3 t;
             t.x = (q_pm_perp - b) / (slope - angularCoefficient_pm_perp);
             t.y = transform.position.y;
