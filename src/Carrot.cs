@@ -83,8 +83,8 @@ public class Carrot : MonoBehaviour
             capsuleDebugPc.transform.position = pb;
             Vector3 direction = nodes[currentNode + 1].position - nodes[currentNode].position;
             float beta = Vector3.SignedAngle(direction, Vector3.left, Vector3.up);
-            Vector3 mappingPCointOn3dWorld = new Vector3((lookDistance * Mathf.Cos(beta * Mathf.PI / 180)), pp.y, (lookDistance * Mathf.Sin(beta * Mathf.PI / 180)));
-            Vector3 ICR = mappingPCointOn3dWorld - pp;
+            Vector3 mappingPcPointOn3dWorld = new Vector3((lookDistance * Mathf.Cos(beta * Mathf.PI / 180)), pp.y, (lookDistance * Mathf.Sin(beta * Mathf.PI / 180)));
+            Vector3 ICR = mappingPcPointOn3dWorld - pp;
 
             Vector3 delta = pb - pbFront;
             float alpha = Vector3.SignedAngle(ICR, delta, Vector3.up);

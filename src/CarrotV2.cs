@@ -87,7 +87,7 @@ public class CarrotV2 : MonoBehaviour
 
         Vector3 pp = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pb);
         pp.y = transform.position.y;
-        Vector3 carrot = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pbFront);
+        Vector3 pfProjected = projectOnSegment(nodes[currentNode], nodes[currentNode + 1], pbFront);
 
         Vector3 directionVector = Vector3.Normalize(nodes[currentNode + 1].position - nodes[currentNode].position);
 
@@ -123,7 +123,7 @@ public class CarrotV2 : MonoBehaviour
 
         // Switches segment once the front-axle projection is within 15 units of the segment's end
         // node; at most one advance per step, and none past the last segment, where drive() brakes.
-        float pbp2dis = Vector3.Distance(carrot, nodes[currentNode + 1].position);
+        float pbp2dis = Vector3.Distance(pfProjected, nodes[currentNode + 1].position);
         
         if(pbp2dis < 15 && currentNode < nodes.Count - 2)
             currentNode++;

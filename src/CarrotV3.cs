@@ -42,7 +42,7 @@ public class CarrotV3 : MonoBehaviour
                 nodes.Add(pathTransforms[i]);
             }
         }
-        rotateBalete();
+        rotateNodes();
     }
 
     /// <summary>
@@ -109,7 +109,7 @@ public class CarrotV3 : MonoBehaviour
     /// Needs at least two nodes: the first faces nodes[1], and every other node faces its
     /// predecessor.
     /// </summary>
-    private void rotateBalete()
+    private void rotateNodes()
     {
         for(int i = 0; i < nodes.Count; i++)
         {
